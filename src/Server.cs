@@ -19,6 +19,7 @@ public class Server : MonoBehaviour {
 	public Camera[] cameras;
 	public GameObject coords_infos;
 	private Thread t;
+	private Socket sender;
 
 	// Start is called before the first frame update
 	void Start() {
@@ -39,6 +40,7 @@ public class Server : MonoBehaviour {
 		read_cmds = false;
 		// Accept and Receive block, so clearing read_cmds alone would not stop the thread.
 		t.Abort();
+		sender.Close();
 	}
 	
 	public void RestartScene(){
@@ -96,7 +98,7 @@ public class Server : MonoBehaviour {
 		byte[] bytes = new byte[1024];
 
 
-		Socket sender = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+		sender = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 		sender.Bind(localEndPoint);
 		sender.Listen(1000);
 		Socket listener = sender.Accept();
