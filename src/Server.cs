@@ -122,6 +122,9 @@ public class Server : MonoBehaviour {
 			// several packets is joined here.
 			while(cmd.IndexOf("!") <= -1 && read_cmds){
 				int numByte = listener.Receive(bytes);
+				if(numByte == 0){
+					break;
+				}
 				cmd += Encoding.ASCII.GetString(bytes, 0, numByte);
 			}
 
