@@ -118,6 +118,7 @@ public class Server : MonoBehaviour {
 
 			//Ler comando
 			cmd = "";
+			response = "";
 			// Commands end with '!'; bytes are read until one arrives, so a message split over
 			// several packets is joined here.
 			while(cmd.IndexOf("!") <= -1 && read_cmds){
@@ -153,10 +154,10 @@ public class Server : MonoBehaviour {
 			}
 
 			//Executa
-			if(cmd == "move_straight"){
-				// The argument must be an integer; a missing or non-numeric one throws and ends
-				// the server thread.
-				robot.Move_straight(Int32.Parse(arg));
+			// The argument must be an integer; a command with a missing or non-numeric one
+			// matches nothing and gets no reply.
+			if(cmd == "move_straight" && Int32.TryParse(arg, out int ammount)){
+				robot.Move_straight(ammount);
 				// Spins until Update on the main thread has run the command; there is no timeout.
 				while(robot.Is_busy()){}
 				response = "moved";
@@ -181,8 +182,8 @@ public class Server : MonoBehaviour {
 				while(robot.Is_busy()){}
 				response = robot.Check_objective_bellow().ToString();
 			}
-			else if(cmd == "update_sim_spd"){
-				robot.Update_sim_spd(Int32.Parse(arg));
+			else if(cmd == "update_sim_spd" && Int32.TryParse(arg, out int spd)){
+				robot.Update_sim_spd(spd);
 				response = "Updated speed to " + arg;
 			}
 			//Envia resposta

@@ -141,10 +141,12 @@ public class Tests : IDisposable {
 	}
 
 	[Fact]
-	public void Empty_command_gets_no_reply_and_the_next_is_served() {
-		Send("!");
-		Assert.False(Replies_within(0.5));
-		Assert.Equal("False", Ask("has_obstacle!"));
+	public void Empty_command_or_bad_argument_gets_no_reply_and_the_next_is_served() {
+		foreach(string mistake in new[] { "!", "move_straight x!", "update_sim_spd!" }){
+			Send(mistake);
+			Assert.False(Replies_within(0.5), mistake);
+			Assert.Equal("False", Ask("has_obstacle!"));
+		}
 	}
 
 	[Fact]
