@@ -20,6 +20,7 @@ public class Server : MonoBehaviour {
 	public GameObject coords_infos;
 	private Thread t;
 	private Socket sender;
+	private Socket listener;
 
 	// Start is called before the first frame update
 	void Start() {
@@ -41,6 +42,7 @@ public class Server : MonoBehaviour {
 		// Accept and Receive block, so clearing read_cmds alone would not stop the thread.
 		t.Abort();
 		sender.Close();
+		listener?.Close();
 	}
 	
 	public void RestartScene(){
@@ -101,7 +103,7 @@ public class Server : MonoBehaviour {
 		sender = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 		sender.Bind(localEndPoint);
 		sender.Listen(1000);
-		Socket listener = sender.Accept();
+		listener = sender.Accept();
 		Debug.Log("Client Connected!");
 
 

@@ -157,6 +157,9 @@ public class Tests : IDisposable {
 		Assert.False(Replies_within(3));
 		Assert.EndsWith("collided on", Program.Screen());
 		Key('r');
+		// The old client's connection is closed.
+		Assert.True(Replies_within(1));
+		Assert.Equal(0, client.Client.Receive(new byte[1]));
 		Assert.Equal("robot (0.0, 0.3, 0.0) heading 0 | camera 1 | coords on | collided off", Program.Screen());
 		client.Close();
 		client = Connect();
