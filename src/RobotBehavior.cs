@@ -65,8 +65,8 @@ public class RobotBehavior : MonoBehaviour
 	}
 
 	public void Move_straight(int ammount){
-        cmd = "move";
         move_ammount = ammount;
+        cmd = "move";
 	}
 
 	public void Has_obstacle(){

@@ -136,7 +136,7 @@ public class Server : MonoBehaviour {
 				Debug.Log(cmd);
 				// Drops the trailing '!'; anything received after it in the same read is dropped
 				// too.
-				cmd = cmd.Remove(cmd.Length - 1);
+				cmd = cmd.Split('!')[0];
 
 				string[] cmds = cmd.Split(' ');
 
