@@ -19,8 +19,8 @@ public class Server : MonoBehaviour {
 	public Camera[] cameras;
 	public GameObject coords_infos;
 	private Thread t;
-	private Socket sender;
 	private Socket listener;
+	private Socket client;
 
 	// Start is called before the first frame update
 	void Start() {
@@ -41,8 +41,8 @@ public class Server : MonoBehaviour {
 		read_cmds = false;
 		// Accept and Receive block, so clearing read_cmds alone would not stop the thread.
 		t.Abort();
-		sender.Close();
-		listener?.Close();
+		listener.Close();
+		client?.Close();
 	}
 	
 	public void RestartScene(){
@@ -100,19 +100,19 @@ public class Server : MonoBehaviour {
 		byte[] bytes = new byte[1024];
 
 
-		sender = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-		sender.Bind(localEndPoint);
-		sender.Listen(1000);
-		listener = sender.Accept();
+		listener = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+		listener.Bind(localEndPoint);
+		listener.Listen(1000);
+		client = listener.Accept();
 		Debug.Log("Client Connected!");
 
 
 		while(read_cmds){
 			
 			//Esperar por conexao
-			if (listener.Poll(1000, SelectMode.SelectRead) && (listener.Available == 0)){
+			if (client.Poll(1000, SelectMode.SelectRead) && (client.Available == 0)){
 				Debug.Log("Client disconnected, waiting for new one...");
-				listener = sender.Accept();
+				client = listener.Accept();
 
 				robot.Reset_state();
 				while(robot.Is_busy()){}
@@ -124,7 +124,7 @@ public class Server : MonoBehaviour {
 			// Commands end with '!'; bytes are read until one arrives, so a message split over
 			// several packets is joined here.
 			while(cmd.IndexOf("!") <= -1 && read_cmds){
-				int numByte = listener.Receive(bytes);
+				int numByte = client.Receive(bytes);
 				if(numByte == 0){
 					break;
 				}
@@ -191,15 +191,15 @@ public class Server : MonoBehaviour {
 			//Envia resposta
 			if(cmd != ""){
 				// The reply is sent only if the client still appears connected.
-				if (!listener.Poll(1000, SelectMode.SelectRead) || (listener.Available != 0)){
+				if (!client.Poll(1000, SelectMode.SelectRead) || (client.Available != 0)){
 					Debug.Log("cmd: '" + cmd + "'");
 					byte[] message = Encoding.ASCII.GetBytes(response);
-					listener.Send(message);
+					client.Send(message);
 				}
 			}
 		}
-		listener.Shutdown(SocketShutdown.Both);
-		listener.Close();
+		client.Shutdown(SocketShutdown.Both);
+		client.Close();
 		
 	}
 }
